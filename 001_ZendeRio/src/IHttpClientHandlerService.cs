@@ -1,0 +1,11 @@
+using System.Net.Http;
+namespace ZendeRio
+{
+    public interface IHttpClientHandlerService
+    {
+        /// <summary>
+        /// Returns the HttpClientHandler to build an HttpClient on.
+        /// </summary>
+        HttpClientHandler GetInsecureHandler();
+    }
+}
