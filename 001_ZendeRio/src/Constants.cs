@@ -7,7 +7,7 @@ namespace ZendeRio
     public static class Constants
     {
         //Notification payload data tags
-        public static class BentenMessageDataTags
+        public static class AllelioMessageDataTags
         {
             //Notification title and body
             public static readonly string NotificationBody = "body";
@@ -22,7 +22,7 @@ namespace ZendeRio
             public static readonly string GoogleMsgId = "google.message_id";
             public static readonly string GoogleMsgId_iOS = "gcm.message_id";
 
-            public static readonly string BentenBody = "BentenBody";
+            public static readonly string AllelioBody = "BentenBody";
 
             public static readonly string NotificationTimeUTC = "NotificationTimeUTC";
 
@@ -37,7 +37,7 @@ namespace ZendeRio
         }
 
         //Possible Benten Messages
-        public static class BentenMessageType
+        public static class AllelioMessageType
         {
             public static readonly string UserAction = "UserAction";
             public static readonly string DeviceStatusChange = "DeviceStatusChange";
@@ -76,7 +76,7 @@ namespace ZendeRio
             public static readonly string SWITCH_PAGE = "SwitchPage";
         }
 
-        public static class BentenDelays
+        public static class AllelioDelays
         {
             public static readonly int NOTIFICATION_DISPLAY_DELAY = 5000; // in milliseconds
         }

@@ -1,4 +1,4 @@
-using BentenCore;
+using AllelioCore;
 using Xamarin.Forms;
 
 namespace ZendeRio
@@ -17,7 +17,7 @@ namespace ZendeRio
                 var date = System.DateTime.UtcNow;
                 int secondsRounded = Util.GetRounded(date.Second, 15);
                 string hashString = passcodeGenerator.Generate(uuid, date.Year, date.Month, date.Day, date.Hour, date.Minute, secondsRounded);
-                platformUtil.BentenLog("D", Constants.TAG, "Passcode generated. uuid: " + uuid
+                platformUtil.AllelioLog("D", Constants.TAG, "Passcode generated. uuid: " + uuid
                                                                                             + " year: " + date.Year.ToString()
                                                                                             + " month: " + date.Month.ToString()
                                                                                             + " day: " + date.Day.ToString()
@@ -29,7 +29,7 @@ namespace ZendeRio
             }
             catch (System.Exception e)
             {
-                platformUtil.BentenLog("E", Constants.TAG, e.ToString());
+                platformUtil.AllelioLog("E", Constants.TAG, e.ToString());
                 return string.Empty;
             }
             finally
@@ -44,7 +44,7 @@ namespace ZendeRio
             {
                 passcodeGenerator = new MyMersenneTwister();
                 string hashString = passcodeGenerator.Generate(uuid, year, month, day, hour, min, sec);
-                platformUtil.BentenLog("D", Constants.TAG, "Passcode generated. uuid: " + uuid
+                platformUtil.AllelioLog("D", Constants.TAG, "Passcode generated. uuid: " + uuid
                                                                                             + " year: " + year.ToString()
                                                                                             + " month: " + month.ToString()
                                                                                             + " day: " + day.ToString()
@@ -56,7 +56,7 @@ namespace ZendeRio
             }
             catch (System.Exception e)
             {
-                platformUtil.BentenLog("E", Constants.TAG, e.ToString());
+                platformUtil.AllelioLog("E", Constants.TAG, e.ToString());
                 return string.Empty;
             }
             finally

@@ -1,4 +1,5 @@
 using System.Net.Http;
+using Xamarin.Forms;
 
 namespace ZendeRio.Services
 {
@@ -16,7 +17,7 @@ namespace ZendeRio.Services
             apiUri = App.LaunchSettings.ApiUrl + (App.LaunchSettings.ApiUrl.EndsWith("/") ? "" : "/");
             LogDebug = App.LaunchSettings.LogDebug;
 
-            client = new HttpClient();
+            client = new HttpClient(DependencyService.Get<IHttpClientHandlerService>().GetInsecureHandler());
         }
     }
 }

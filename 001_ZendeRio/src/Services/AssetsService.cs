@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZendeRio.Services.AssetsService))]
 namespace ZendeRio.Services
 {
     /// <summary>

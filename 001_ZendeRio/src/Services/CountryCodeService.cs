@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZendeRio.Services.CountryCodeService))]
 namespace ZendeRio.Services
 {
     /// <summary>

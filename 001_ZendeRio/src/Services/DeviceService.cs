@@ -13,6 +13,7 @@ using static ZendeRio.Constants;
 using ZendeRio.Models;
 using Device = ZendeRio.Models.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZendeRio.Services.DeviceService))]
 namespace ZendeRio.Services
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using static ZendeRio.Constants;
 using Device = ZendeRio.Models.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZendeRio.Services.NotificationService))]
 namespace ZendeRio.Services
 {
     /// <summary>
@@ -108,7 +109,7 @@ namespace ZendeRio.Services
                 NotificationsQueue.Enqueue(message);
                 // Subscribers are told only that something is waiting; they then call
                 // GetNotification to fetch it.
-                MessagingCenter.Send(NotificationType.DISPLAY, MessageChannel.NOTIFICATION);
+                MessagingCenter.Send(Constants.NotificationType.DISPLAY, MessageChannel.NOTIFICATION);
             }
             catch (Exception ex)
             {

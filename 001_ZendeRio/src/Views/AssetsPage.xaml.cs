@@ -38,7 +38,7 @@ namespace ZendeRio.Views
         /// </summary>
         protected async override void OnAppearing()
         {
-            platformUtil.BentenLog("I", Constants.TAG, "In OnAppearing");
+            platformUtil.AllelioLog("I", Constants.TAG, "In OnAppearing");
 
             await LoadAssets();
 
@@ -58,7 +58,7 @@ namespace ZendeRio.Views
             }
             catch (Exception ex)
             {
-                platformUtil.BentenLog("E", Constants.TAG, ex.Message);
+                platformUtil.AllelioLog("E", Constants.TAG, ex.Message);
             }
             finally
             {
@@ -74,7 +74,7 @@ namespace ZendeRio.Views
             Asset asset = (Asset)e.Item;
 
             // An asset whose Type matches no branch opens nothing but still clears the selection.
-            if (asset.Type == AssetType.OnlineAccount)
+            if (asset.Type == AssetType.Login)
             {
                 // The shared view model is reused for every tap, so the detail page sees the most
                 // recently tapped asset.

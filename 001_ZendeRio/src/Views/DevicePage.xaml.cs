@@ -19,11 +19,11 @@ namespace ZendeRio.Views
 
             // Subscribed with this page as subscriber and never unsubscribed here, so status
             // changes keep reaching the view model after the page leaves the stack.
-            MessagingCenter.Subscribe<BentenMessage>(this, Constants.MessageChannel.DEVICE_STATUS_CHANGE, bentenMsg => {
+            MessagingCenter.Subscribe<AllelioMessage>(this, Constants.MessageChannel.DEVICE_STATUS_CHANGE, bentenMsg => {
 
                 // The message data must contain the DeviceStatus tag; the indexer throws
                 // otherwise.
-                _viewModel.UpdateDeviceStatus(bentenMsg.Data[Constants.BentenMessageDataTags.DeviceStatus]);
+                _viewModel.UpdateDeviceStatus(bentenMsg.Data[Constants.AllelioMessageDataTags.DeviceStatus]);
             });
         }
 

@@ -110,7 +110,7 @@ namespace ZendeRio.Views
 
                 // On Android the menu is closed only after a short delay, once the new Detail has
                 // been set.
-                if (Device.RuntimePlatform == Device.Android)
+                if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
                     await Task.Delay(100);
 
                 IsPresented = false;
