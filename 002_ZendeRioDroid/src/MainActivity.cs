@@ -21,6 +21,7 @@ using ZendeRio.Models;
 
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZendeRio.Droid.PlatformUtil))]
 namespace ZendeRio.Droid
 {
     [Activity(Label = "ZendeRio", Icon = "@mipmap/icon", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, LaunchMode = LaunchMode.SingleInstance, ScreenOrientation = ScreenOrientation.Portrait)]
