@@ -167,7 +167,7 @@ namespace Xamarin.Forms.Platform.Android
                 return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("Open: " + uri);
 
@@ -206,6 +206,29 @@ namespace Xamarin.Forms.Platform.Android
         {
             _Timer?.Dispose();
             _Timer = null;
+        }
+    }
+
+    /// <summary>
+    /// The app's isolated storage (used for the image cache): a folder in its data folder.
+    /// </summary>
+    internal class FolderStorage : IIsolatedStorageFile
+    {
+        private static string PathOf(string path) => Path.Combine(global::Android.App.Application.Context.FilesDir, "isolated", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            return Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
         }
     }
 

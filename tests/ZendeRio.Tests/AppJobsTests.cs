@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Firebase.Iid;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZendeRio.Droid;
+using ZendeRio.Models;
+using ZendeRio.Services;
+using ZendeRio.ViewModels;
+using ZendeRio.Views;
+using static ZendeRio.Tests.AppFixture;
+
+namespace ZendeRio.Tests
+{
+    /// <summary>
+    /// The app's jobs (shared/JOBS.md), driven as a user or Android would, in the order of a
+    /// phone's life: start, register, confirm, use, delete, migrate. StepNN gives the order.
+    /// </summary>
+    [TestCaseOrderer("ZendeRio.Tests.StepOrderer", "ZendeRio.Tests")]
+    public class AppJobsTests : IClassFixture<AppFixture>
+    {
+        private readonly AppFixture _App;
+
+        public AppJobsTests(AppFixture app)
+        {
+            _App = app;
+        }
+
+        private static DeviceService DeviceService => DependencyService.Get<DeviceService>();
+
+        private static NotificationService NotificationService => DependencyService.Get<NotificationService>();
+
+        private void SelectMenu(MenuItemType id)
+        {
+            ListView list = ((MenuPage)_App.MainPage.Master).FindByName<ListView>("ListViewMenu");
+            list.SelectedItem = ((IEnumerable<HomeMenuItem>)list.ItemsSource).Single(i => i.Id == id);
+        }
+
+        private T Show<T>(MenuItemType id) where T : Page
+        {
+            SelectMenu(id);
+            return WaitFor(() => _App.Shown as T);
+        }
+
+        private static Dictionary<string, string> Request(string requestType, string body, DateTime? time = null)
+        {
+            return new Dictionary<string, string>
+            {
+                ["AllelioMessageType"] = "UserAction",
+                [Constants.AllelioMessageDataTags.RequestType] = requestType,
+                [Constants.AllelioMessageDataTags.AllelioBody] = body,
+                [Constants.AllelioMessageDataTags.SocketId] = "socket-1",
+                [Constants.AllelioMessageDataTags.NotificationTimeUTC] = (time ?? DateTime.UtcNow).Ticks.ToString()
+            };
+        }
+
+        // MainActivity posts every notification under id 100.
+        private const int TrayId = 100;
+
+        private const string LoginBody = "{\"FullName\":\"Ada Lovelace\",\"Username\":\"ada\",\"MerchantSite\":\"shop.example\"}";
+
+        [Fact]
+        public void Step01_Job01_StartShowsMenuAndDevicePage()
+        {
+            Assert.Equal("http://127.0.0.1:5080/", App.LaunchSettings.ApiUrl);
+            Assert.True(App.LaunchSettings.LogDebug);
+            Assert.IsType<MenuPage>(_App.MainPage.Master);
+            Assert.Equal(392, App.ScreenWidth);
+
+            var vm = (DeviceViewModel)WaitFor(() => _App.Shown as DevicePage).BindingContext;
+            WaitFor(() => vm.Countries != null && vm.Countries.Contains("United Kingdom"));
+            Assert.StartsWith("This device is not registered.", vm.Feedback);
+            // The install's push token went to UpdateTokenAsync, which keeps it for registration.
+            WaitFor(() => DeviceService.Device.Token.Value == FirebaseInstanceId.Instance.Token);
+        }
+
+        [Fact]
+        public void Step02_Job02_MenuAndSwitchPageShowEachSection()
+        {
+            var assets = Show<AssetsPage>(MenuItemType.Assets);
+            WaitFor(() => ((AssetsViewModel)assets.BindingContext).Feedback.StartsWith("This device is not active"));
+            Show<AboutPage>(MenuItemType.About);
+            Show<NotificationsPage>(MenuItemType.Notifications);
+            Show<PhoneMigrationPage>(MenuItemType.Migration);
+            Show<DevicePage>(MenuItemType.Device);
+
+            MessagingCenter.Send(Constants.ViewNames.ABOUT_PAGE, Constants.MessageChannel.SWITCH_PAGE);
+            WaitFor(() => _App.Shown as AboutPage);
+            MessagingCenter.Send(Constants.ViewNames.DEVICE_PAGE, Constants.MessageChannel.SWITCH_PAGE);
+            WaitFor(() => _App.Shown as DevicePage);
+        }
+
+        [Fact]
+        public void Step03_DevicePageNamesEachEmptyFieldAndCallsNothing()
+        {
+            var vm = (DeviceViewModel)_App.Shown.BindingContext;
+            vm.SelectedCountry = "";
+            vm.SaveDeviceCommand.Execute(null);
+
+            WaitFor(() => vm.Feedback.StartsWith("First Name field cannot be empty."));
+            foreach (string field in new[] { "Last Name field", "Phone number field", "Please select Country", "Email field" })
+                Assert.Contains(field, vm.Feedback);
+            Assert.Empty(_App.Store.Devices);
+        }
+
+        [Fact]
+        public void Step04_Job03_RegisterTheDevice()
+        {
+            var page = (DevicePage)_App.Shown;
+            var vm = (DeviceViewModel)page.BindingContext;
+            page.FindByName<Entry>("EntryFirstName").Text = "Ada";
+            page.FindByName<Entry>("EntryLastName").Text = "Lovelace";
+            page.FindByName<Entry>("EntryEmail").Text = "ada@example.com";
+            page.FindByName<Entry>("EntryPhoneNumber").Text = "7700900123";
+            page.FindByName<Picker>("PickerCountries").SelectedItem = "United Kingdom";
+            vm.SaveDeviceCommand.Execute(null);
+
+            WaitFor(() => vm.DisplayConfirmButton);
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            Assert.Equal(DeviceStatus.INACTIVE, server.Status);
+            Assert.Equal("United Kingdom", server.Country);
+            Assert.Equal(FirebaseInstanceId.Instance.Token, server.Token.Value);
+            Assert.Equal(server.Id, Preferences.Get("Id", "", "ZendeRio"));
+            Assert.StartsWith("This device needs to activated.", vm.Feedback);
+        }
+
+        [Fact]
+        public void Step05_Job06_ConfirmThePhoneBySms()
+        {
+            ((DevicePage)_App.Shown).FindByName<Button>("btnConfirmPhoneNumber").SendClicked();
+            var page = WaitFor(() => _App.Shown as SMSPage);
+            var vm = (SMSViewModel)page.BindingContext;
+            string deviceId = DeviceService.Device.Id;
+
+            int timeout = Constants.MAX_SMS_TIMEOUT;
+            Constants.MAX_SMS_TIMEOUT = 2;
+            try
+            {
+                vm.SendCommand.Execute(null);
+                WaitFor(() => vm.DisplayResendButton);
+                Assert.Equal("Please click on Resend Button to receive a new SMS Code.", vm.Feedback);
+            }
+            finally
+            {
+                Constants.MAX_SMS_TIMEOUT = timeout;
+            }
+            Assert.Equal("+447700900123", vm.PhoneNumber);
+
+            vm.ResendCommand.Execute(null);
+            WaitFor(() => vm.DisplayVerifyButton);
+            ApiServer.SmsMessage sms = _App.LastSms(deviceId);
+            Assert.Equal("+447700900123", sms.Phone);
+            Entry code = page.FindByName<Entry>("EntryCode");
+
+            code.Text = "12345";
+            vm.VerifyCommand.Execute(null);
+            WaitFor(() => vm.Feedback == "Please specify auth code recieved via SMS before proceeding!");
+            code.Text = (sms.Code == 999999 ? 100000 : sms.Code + 1).ToString();
+            vm.VerifyCommand.Execute(null);
+            WaitFor(() => vm.Feedback == "SMS Code specified is incorrect. Please provide the correct code.");
+            code.Text = sms.Code.ToString();
+            vm.VerifyCommand.Execute(null);
+            WaitFor(() => vm.Feedback == "Congratulations! You device has been successfully registered.");
+
+            Assert.Equal(DeviceStatus.ACTIVE, _App.ServerDevice(deviceId).Status);
+            Assert.Equal(DeviceStatus.ACTIVE, DeviceService.Device.Status);
+            Assert.Equal("1", Preferences.Get("Status", "", "ZendeRio"));
+            page.Navigation.PopAsync().Wait();
+        }
+
+        [Fact]
+        public void Step06_Job04_UpdateTheDevice()
+        {
+            var page = WaitFor(() => _App.Shown as DevicePage);
+            var vm = (DeviceViewModel)page.BindingContext;
+            Assert.False(vm.DisplayConfirmButton);
+            page.FindByName<Entry>("EntryLastName").Text = "Byron";
+            page.FindByName<Editor>("EntryDescription").Text = "Work phone";
+            vm.SaveDeviceCommand.Execute(null);
+
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            WaitFor(() => server.LastName == "Byron" && !vm.IsBusy);
+            Assert.Equal("Work phone", server.Description);
+            Assert.Equal("Byron", Preferences.Get("LastName", "", "ZendeRio"));
+            Assert.Equal("This device is ready to receive notifications.", vm.Feedback);
+        }
+
+        [Fact]
+        public async Task Step07_Job07_StatusPushAndForbiddenAnswerReachTheDevicePage()
+        {
+            var vm = (DeviceViewModel)_App.Shown.BindingContext;
+            Push(new Dictionary<string, string> { ["AllelioMessageType"] = "DeviceStatusChange", [Constants.AllelioMessageDataTags.DeviceStatus] = "2" });
+            WaitFor(() => DeviceService.Device.Status == DeviceStatus.DISABLED);
+            Assert.StartsWith("This device has been disabled.", vm.Feedback);
+
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            server.Status = DeviceStatus.MIGRATED;
+            Assert.False(await DeviceService.UpdateTokenAsync("token-after-migration", DateTime.UtcNow));
+            WaitFor(() => DeviceService.Device.Status == DeviceStatus.MIGRATED);
+            Assert.StartsWith("This device has been migrated to another device.", vm.Feedback);
+            Assert.Equal("5", Preferences.Get("Status", "", "ZendeRio"));
+
+            server.Status = DeviceStatus.ACTIVE;
+            Push(new Dictionary<string, string> { ["AllelioMessageType"] = "DeviceStatusChange", [Constants.AllelioMessageDataTags.DeviceStatus] = "1" });
+            WaitFor(() => DeviceService.Device.Status == DeviceStatus.ACTIVE);
+        }
+
+        [Fact]
+        public async Task Step08_Job09_OnlineAccounts()
+        {
+            var service = new OnlineAccountService();
+            Models.Device device = DeviceService.Device;
+            Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Username = "ada", MerchantSite = "shop.example", FirstName = "Ada" }, device));
+            Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Username = "old", MerchantSite = "old.example" }, device));
+            var ada = _App.Store.Accounts.Single(a => a.Username == "ada");
+            string oldId = _App.Store.Accounts.Single(a => a.Username == "old").Id;
+
+            Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Id = ada.Id, FirstName = "Ada", LastName = "King", Description = "shopping" }, device));
+            Assert.Equal("King", ada.LastName);
+            Assert.True(await service.DeleteOnlineAccountAsync(oldId, device.Id, device.UUID));
+            Assert.False(await service.DeleteOnlineAccountAsync(oldId, device.Id, device.UUID));
+            Assert.DoesNotContain(_App.Store.Accounts, a => a.Id == oldId);
+        }
+
+        [Fact]
+        public async Task Step09_Job10_CreditCards()
+        {
+            var service = new CreditCardService();
+            Models.Device device = DeviceService.Device;
+            Assert.True(await service.SaveCreditCardAsync(new CreditCard { CardNumber = "4111111111111111", ZipCode = "10001", FirstName = "Ada" }, device));
+            Assert.True(await service.SaveCreditCardAsync(new CreditCard { CardNumber = "5500000000000004", ZipCode = "10002" }, device));
+            var visa = _App.Store.CreditCards.Single(c => c.CardNumber == "4111111111111111");
+            string otherId = _App.Store.CreditCards.Single(c => c.CardNumber == "5500000000000004").Id;
+            Assert.Equal("Visa", visa.CardProvider);
+
+            Assert.True(await service.SaveCreditCardAsync(new CreditCard { Id = visa.Id, FirstName = "Ada", LastName = "King", Description = "travel" }, device));
+            Assert.Equal("travel", visa.Description);
+            Assert.True(await service.DeleteCreditCardAsync(otherId, device.Id, device.UUID));
+            Assert.DoesNotContain(_App.Store.CreditCards, c => c.Id == otherId);
+        }
+
+        [Fact]
+        public async Task Step10_Job11_IoTDevices()
+        {
+            var service = new IoTService();
+            Models.Device device = DeviceService.Device;
+            Assert.True(await service.SaveIoTAsync(new IoT { Name = "Thermostat", MacAddress = "00:11:22:33:44:55" }, device));
+            Assert.True(await service.SaveIoTAsync(new IoT { Name = "Lamp", MacAddress = "00:11:22:33:44:66" }, device));
+            var thermostat = _App.Store.IoTs.Single(i => i.Name == "Thermostat");
+            string lampId = _App.Store.IoTs.Single(i => i.Name == "Lamp").Id;
+
+            Assert.True(await service.SaveIoTAsync(new IoT { Id = thermostat.Id, Name = "Hall thermostat", Description = "hall" }, device));
+            Assert.Equal("Hall thermostat", thermostat.Name);
+            Assert.True(await service.DeleteIoTAsync(lampId, device.Id, device.UUID));
+            Assert.DoesNotContain(_App.Store.IoTs, i => i.Id == lampId);
+        }
+
+        [Fact]
+        public async Task Step11_Job08_ViewAssets()
+        {
+            var page = Show<AssetsPage>(MenuItemType.Assets);
+            var vm = (AssetsViewModel)page.BindingContext;
+            WaitFor(() => vm.Assets.Count == 3);
+            Assert.Equal(new[] { "Login - ada", "CreditCard - 4111111111111111", "IoT - Hall thermostat" }, vm.Assets.Select(a => a.DisplayText));
+            Assert.Equal("Select an asset above to see details.", vm.Feedback);
+
+            page.FindByName<ListView>("AssetDeviceMapList").NotifyRowTapped(1, null);
+            var card = WaitFor(() => _App.Shown as CreditCardPage);
+            Assert.Equal("Visa", ((CreditCardViewModel)card.BindingContext).CardProvider);
+            await card.Navigation.PopAsync();
+
+            Assert.True(await new IoTService().SaveIoTAsync(new IoT { Name = "Door", MacAddress = "00:11:22:33:44:77" }, DeviceService.Device));
+            Push(new Dictionary<string, string> { ["AllelioMessageType"] = "AssetsUpdated" });
+            WaitFor(() => vm.Assets.Count == 4);
+        }
+
+        [Fact]
+        public void Step12_Job12_ReceiveEachKindOfRequest()
+        {
+            Push(Request("Login", LoginBody), "login-1");
+            var vm = (NotificationsViewModel)WaitFor(() => _App.Shown as NotificationsPage).BindingContext;
+            WaitFor(() => vm.IsLoginVisible);
+            Assert.Equal("Login Request", vm.NotificationType);
+            Assert.Equal("Ada Lovelace", vm.FullName);
+            Assert.Equal("A request is waiting", NotificationManager.Instance.Tray[TrayId].ContentText);
+
+            NotificationService.RemoveNotification();
+            Push(Request("CCTransaction", "{\"Amount\":\"$12.50\",\"Retailer\":\"shop.example\",\"Card\":\"**** 1111\"}"));
+            WaitFor(() => vm.IsCCTransactionVisible);
+            Assert.Equal("$12.50", vm.Amount);
+
+            NotificationService.RemoveNotification();
+            Push(Request("IoTSettingChange", "{\"Device\":\"Hall thermostat\",\"SettingChange\":\"21 C\"}"));
+            WaitFor(() => vm.IsIoTVisible);
+            Assert.Equal("21 C", vm.SettingChange);
+
+            NotificationService.RemoveNotification();
+            Push(Request("GenericNotification", "{\"NotificationSubType\":\"Delivery\",\"Line1\":\"Parcel at door\"}"));
+            WaitFor(() => vm.IsGenericNotificationVisible);
+            Assert.Equal("Delivery", vm.NotificationType);
+            Assert.Equal("Parcel at door", vm.Line1);
+            NotificationService.RemoveNotification();
+
+            var plain = Request("Login", LoginBody);
+            plain.Remove("AllelioMessageType");
+            Push(plain, text: "Sign-in at shop.example");
+            Assert.Null(NotificationService.GetNotification());
+            Assert.Equal("Sign-in at shop.example", NotificationManager.Instance.Tray[TrayId].ContentText);
+        }
+    }
+}
