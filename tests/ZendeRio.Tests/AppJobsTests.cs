@@ -88,7 +88,9 @@ namespace ZendeRio.Tests
         public void Step02_Job02_MenuAndSwitchPageShowEachSection()
         {
             var assets = Show<AssetsPage>(MenuItemType.Assets);
-            WaitFor(() => ((AssetsViewModel)assets.BindingContext).Feedback.StartsWith("This device is not active"));
+            var assetsViewModel = (AssetsViewModel)assets.BindingContext;
+            WaitFor(() => assetsViewModel.Feedback.StartsWith("This device is not active"));
+            Assert.Empty(assetsViewModel.Assets);
             Show<AboutPage>(MenuItemType.About);
             Show<NotificationsPage>(MenuItemType.Notifications);
             Show<PhoneMigrationPage>(MenuItemType.Migration);
@@ -316,6 +318,260 @@ namespace ZendeRio.Tests
             Push(plain, text: "Sign-in at shop.example");
             Assert.Null(NotificationService.GetNotification());
             Assert.Equal("Sign-in at shop.example", NotificationManager.Instance.Tray[TrayId].ContentText);
+        }
+        [Fact]
+        public void Step13_Job13_AnswerRequests()
+        {
+            var vm = (NotificationsViewModel)_App.Shown.BindingContext;
+            string nl = Environment.NewLine;
+            Push(Request("Login", LoginBody), "answer-1");
+            Push(Request("CCTransaction", "{\"Amount\":\"$99\",\"Retailer\":\"shop.example\"}"), "answer-2");
+            WaitFor(() => vm.IsLoginVisible);
+            vm.AllowCommand.Execute(null);
+            WaitFor(() => vm.IsDefaultVisible && vm.DefaultText == "Message acknowledged successfully.");
+            Assert.Equal("Allow", _App.Store.NotificationAnswers["answer-1"].Response);
+
+            // The next request follows; another device has answered it already.
+            WaitFor(() => vm.IsCCTransactionVisible);
+            lock (_App.Store)
+                _App.Store.NotificationAnswers["answer-2"] = new ApiServer.NotificationAnswer { Response = "Deny", Country = "Canada", PhoneNumber = "5550199" };
+            vm.DenyCommand.Execute(null);
+            WaitFor(() => vm.DefaultText == "Message has already been acknowledged." + nl + "Response: Deny" + nl + "Device: +1 5550199.");
+            WaitFor(() => vm.DefaultText == "Waiting for Notification");
+
+            // A failed answer keeps the request to be answered again.
+            Push(Request("Login", LoginBody), "answer-3");
+            WaitFor(() => vm.IsLoginVisible);
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            lock (_App.Store)
+                _App.Store.Devices.Remove(server);
+            vm.AllowCommand.Execute(null);
+            WaitFor(() => vm.DefaultText == "Failed to acknowledge notification.");
+            lock (_App.Store)
+                _App.Store.Devices.Add(server);
+            WaitFor(() => vm.IsLoginVisible);
+            NotificationService.RemoveNotification();
+
+            Push(Request("Login", LoginBody, DateTime.UtcNow.AddSeconds(-58)), "answer-4");
+            WaitFor(() => vm.IsLoginVisible);
+            System.Threading.Thread.Sleep(2500);
+            vm.AllowCommand.Execute(null);
+            WaitFor(() => vm.DefaultText == "Notification has expired. Please retry operation again.");
+            WaitFor(() => vm.DefaultText == "Waiting for Notification");
+            Assert.False(_App.Store.NotificationAnswers.ContainsKey("answer-4"));
+        }
+
+        [Fact]
+        public void Step14_Job14_OpenARequestFromTheTray()
+        {
+            var vm = (NotificationsViewModel)_App.Shown.BindingContext;
+            var data = Request("IoTSettingChange", "{\"Device\":\"Hall thermostat\",\"SettingChange\":\"19 C\"}");
+            data.Remove("AllelioMessageType");
+            Push(data, text: "Thermostat change");
+            Assert.Null(NotificationService.GetNotification());
+
+            NotificationManager.Instance.Tray[TrayId].ContentIntent.Send();
+            WaitFor(() => vm.IsIoTVisible && vm.SettingChange == "19 C");
+            NotificationService.RemoveNotification();
+        }
+
+        [Fact]
+        public void Step15_Job17_PushTokenRefreshReachesTheServer()
+        {
+            new AllelioFirebaseMessagingService().OnNewToken("refreshed-token");
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            WaitFor(() => server.Token.Value == "refreshed-token");
+        }
+
+        [Fact]
+        public async Task Step16_Job18_DeviceStatusQuery()
+        {
+            Assert.Equal(DeviceStatus.ACTIVE, await DeviceService.GetDeviceStatusAsync());
+            ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
+            server.Status = DeviceStatus.DISABLED;
+            Assert.Equal(DeviceStatus.DISABLED, await DeviceService.GetDeviceStatusAsync());
+            server.Status = DeviceStatus.ACTIVE;
+        }
+
+        [Fact]
+        public void Step17_Job19_UrlEntryPrintsTheEncodedAuthority()
+        {
+            var activity = new UrlEntryActivity { Intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://ada%20l@shop.example:8443/x?y=1")) };
+            activity.PerformCreate(null);
+            Assert.Contains("Data: ada%20l@shop.example:8443" + Environment.NewLine, _App.Output);
+        }
+
+        [Fact]
+        public void Step18_Job20_OnlyLocalhostCertificatesPassWithErrors()
+        {
+            var check = DependencyService.Get<IHttpClientHandlerService>().GetInsecureHandler().ServerCertificateCustomValidationCallback;
+            using RSA key = RSA.Create(2048);
+            X509Certificate2 Issued(string name) => new CertificateRequest(name, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+
+            Assert.True(check(null, Issued("CN=localhost"), null, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(check(null, Issued("CN=shop.example"), null, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.True(check(null, Issued("CN=shop.example"), null, SslPolicyErrors.None));
+        }
+
+        [Fact]
+        public void Step19_NotificationQueueDropsBodilessExpiredAndUnknownRequests()
+        {
+            var vm = (NotificationsViewModel)_App.Shown.BindingContext;
+            var noBody = Request("Login", LoginBody);
+            noBody.Remove(Constants.AllelioMessageDataTags.AllelioBody);
+            NotificationService.AddNotification(noBody);
+            Assert.Null(NotificationService.GetNotification());
+
+            NotificationService.AddNotification(Request("Login", LoginBody, DateTime.UtcNow.AddSeconds(-61)));
+            Assert.Null(NotificationService.GetNotification());
+
+            NotificationService.AddNotification(Request("Unknown", LoginBody));
+            Assert.Null(NotificationService.GetNotification());
+            NotificationService.AddNotification(Request("Login", LoginBody));
+            WaitFor(() => vm.IsLoginVisible);
+            Assert.Equal("Login", NotificationService.GetNotification().Data[Constants.AllelioMessageDataTags.RequestType]);
+            NotificationService.RemoveNotification();
+        }
+
+        [Fact]
+        public void Step20_StatusTextThatIsNoChangeIsNotPublished()
+        {
+            int published = 0;
+            MessagingCenter.Subscribe<AllelioMessage>(this, Constants.MessageChannel.DEVICE_STATUS_CHANGE, m => published++);
+            try
+            {
+                foreach (string status in new[] { "disabled", "9", "1", "" })
+                {
+                    DeviceService.PublishDeviceStatusChange(status);
+                    DeviceService.UpdateDeviceStatus(status);
+                }
+                Assert.Equal(0, published);
+                Assert.Equal(DeviceStatus.ACTIVE, DeviceService.Device.Status);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<AllelioMessage>(this, Constants.MessageChannel.DEVICE_STATUS_CHANGE);
+            }
+        }
+
+        [Fact]
+        public async Task Step21_PasscodeDependsOnUuidAndTimeStepAndIsChecked()
+        {
+            string passcode = Util.GetPasscode("uuid-1", 2026, 12, 13, 10, 30, 15);
+            Assert.Equal(passcode, Util.GetPasscode("uuid-1", 2026, 12, 13, 10, 30, 15));
+            Assert.NotEqual(passcode, Util.GetPasscode("uuid-1", 2026, 12, 13, 10, 30, 30));
+            Assert.NotEqual(passcode, Util.GetPasscode("uuid-2", 2026, 12, 13, 10, 30, 15));
+
+            using var client = new HttpClient();
+            string url = App.LaunchSettings.ApiUrl + "devices/status/" + DeviceService.Device.Id + "/";
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(url + passcode + "/")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(url + Util.GetPasscode(DeviceService.Device.UUID) + "/")).StatusCode);
+        }
+
+        [Fact]
+        public void Step22_Job05_DeleteTheDevice()
+        {
+            var vm = (DeviceViewModel)Show<DevicePage>(MenuItemType.Device).BindingContext;
+            Models.Device device = DeviceService.Device;
+            vm.DeleteDeviceCommand.Execute(null);
+
+            WaitFor(() => vm.FirstName == "" && !vm.IsBusy);
+            Assert.Null(_App.ServerDevice(device.Id));
+            Assert.Equal("", Preferences.Get("Id", "", "ZendeRio"));
+            Assert.Null(DeviceService.Device.Id);
+            Assert.NotEqual(device.UUID, DeviceService.Device.UUID);
+            Assert.StartsWith("This device is not registered.", vm.Feedback);
+        }
+
+        private ApiServer.Device OldPhone(string phone, int status)
+        {
+            var device = new ApiServer.Device { Id = Guid.NewGuid().ToString(), UUID = Guid.NewGuid().ToString(), FirstName = "Ada", LastName = "Lovelace", Email = "ada@example.com", Country = "United States", PhoneNumber = phone, Status = status };
+            lock (_App.Store)
+                _App.Store.Devices.Add(device);
+            return device;
+        }
+
+        [Fact]
+        public void Step23_MigrationRefusesEmptyUnknownUnregisteredAndDisabledPhones()
+        {
+            var page = Show<PhoneMigrationPage>(MenuItemType.Migration);
+            var vm = (PhoneMigrationViewModel)page.BindingContext;
+            OldPhone("5550122", DeviceStatus.INACTIVE);
+            OldPhone("5550133", DeviceStatus.DISABLED);
+            var cases = new Dictionary<string, string>
+            {
+                [""] = "Please input Phone number before proceeding!",
+                ["5550000"] = "No device found for +",
+                ["5550122"] = "No device registered for the given +",
+                ["5550133"] = "A device for +"
+            };
+            foreach (var c in cases)
+            {
+                page.FindByName<Entry>("EntryPhoneNumber").Text = c.Key;
+                vm.StartMigrationCommand.Execute(null);
+                WaitFor(() => vm.Feedback.StartsWith(c.Value) && !vm.IsBusy);
+            }
+            Assert.True(vm.DisplayStartMigrationButton);
+        }
+
+        [Fact]
+        public void Step24_Job15_MigrateAnOldPhoneToThisOne()
+        {
+            var page = (PhoneMigrationPage)_App.Shown;
+            var vm = (PhoneMigrationViewModel)page.BindingContext;
+            ApiServer.Device old = OldPhone("5550111", DeviceStatus.ACTIVE);
+            lock (_App.Store)
+                _App.Store.Accounts.Add(new ApiServer.OnlineAccount { Id = "grace-1", DeviceId = old.Id, Username = "grace", MerchantSite = "shop.example" });
+
+            page.FindByName<Picker>("PickerCountries").SelectedItem = "United States";
+            page.FindByName<Entry>("EntryPhoneNumber").Text = "5550111";
+            vm.StartMigrationCommand.Execute(null);
+            WaitFor(() => vm.DisplayVerifyButton);
+            ApiServer.SmsMessage sms = _App.LastSms(old.Id);
+            Assert.Equal("+15550111", sms.Phone);
+            page.FindByName<Entry>("EntrySMSCode").Text = sms.Code.ToString();
+            vm.VerifyCommand.Execute(null);
+            WaitFor(() => vm.Feedback == "Congratulations! You device has been successfully migrated.");
+
+            Assert.Equal(DeviceStatus.MIGRATED, old.Status);
+            ApiServer.Device now = _App.ServerDevice(DeviceService.Device.Id);
+            Assert.Equal(DeviceStatus.ACTIVE, now.Status);
+            Assert.Equal("Ada", now.FirstName);
+            Assert.Equal(now.UUID, DeviceService.Device.UUID);
+            Assert.Equal("grace", _App.Store.Accounts.Single(a => a.Id == "grace-1").Username);
+            Assert.Equal(now.Id, _App.Store.Accounts.Single(a => a.Id == "grace-1").DeviceId);
+            Assert.Equal(now.Id, Preferences.Get("Id", "", "ZendeRio"));
+            Assert.Equal("1", Preferences.Get("Status", "", "ZendeRio"));
+        }
+
+        [Fact]
+        public void Step25_Job16_AboutLearnMoreAndLog()
+        {
+            var page = Show<AboutPage>(MenuItemType.About);
+            var vm = (AboutViewModel)page.BindingContext;
+            Assert.Equal("Version 1.0", vm.AppVersion);
+            vm.OpenWebCommand.Execute(null);
+            Assert.Equal("https://www.vendor.example", Browser.LastOpened);
+
+            Button log = page.FindByName<Button>("btnLog");
+            Assert.True(log.IsVisible);
+            log.SendClicked();
+            var logPage = WaitFor(() => _App.Shown as LogPage);
+            Assert.Contains("SaveDeviceLocally succeeded", ((LogViewModel)logPage.BindingContext).Log);
+        }
+
+        [Fact]
+        public void Step26_Job14_LaunchFromTheTrayQueuesTheRequest()
+        {
+            _App.Activity.Finish();
+            var data = Request("GenericNotification", "{\"NotificationSubType\":\"Delivery\",\"Line2\":\"Signed for\"}");
+            data.Remove("AllelioMessageType");
+            Push(data, text: "Parcel");
+
+            NotificationManager.Instance.Tray[TrayId].ContentIntent.Send();
+            var vm = (NotificationsViewModel)WaitFor(() => _App.Shown as NotificationsPage).BindingContext;
+            WaitFor(() => vm.IsGenericNotificationVisible && vm.Line2 == "Signed for");
         }
     }
 }
