@@ -401,17 +401,40 @@ namespace ZendeRio.Tests
             Assert.Contains("Data: ada%20l@shop.example:8443" + Environment.NewLine, _App.Output);
         }
 
-        [Fact]
-        public void Step18_Job20_OnlyLocalhostCertificatesPassWithErrors()
+        /// <summary>
+        /// A service saves a login over TLS to an API stand-in whose certificate names the issuer.
+        /// </summary>
+        private async Task<bool> SaveOverTls(string issuer, int port)
         {
-            var check = DependencyService.Get<IHttpClientHandlerService>().GetInsecureHandler().ServerCertificateCustomValidationCallback;
             using RSA key = RSA.Create(2048);
-            X509Certificate2 Issued(string name) => new CertificateRequest(name, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            using X509Certificate2 certificate = new CertificateRequest(issuer, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
                 .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            string pfx = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(pfx, certificate.Export(X509ContentType.Pfx, "test"));
+            var server = ApiServer.ApiServerApp.Build(new[] { "--urls", $"https://127.0.0.1:{port}", "--Kestrel:Certificates:Default:Path=" + pfx, "--Kestrel:Certificates:Default:Password=test", "--Logging:LogLevel:Default=None" });
+            await server.StartAsync();
+            try
+            {
+                Models.Device device = DeviceService.Device;
+                var store = (ApiServer.Store)server.Services.GetService(typeof(ApiServer.Store));
+                store.Devices.Add(new ApiServer.Device { Id = device.Id, UUID = device.UUID, Status = DeviceStatus.ACTIVE });
+                string apiUrl = App.LaunchSettings.ApiUrl;
+                App.LaunchSettings.ApiUrl = $"https://localhost:{port}/";
+                var service = new OnlineAccountService();
+                App.LaunchSettings.ApiUrl = apiUrl;
+                return await service.SaveOnlineAccountAsync(new OnlineAccount { Username = "tls", MerchantSite = "shop.example" }, device);
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
 
-            Assert.True(check(null, Issued("CN=localhost"), null, SslPolicyErrors.RemoteCertificateChainErrors));
-            Assert.False(check(null, Issued("CN=shop.example"), null, SslPolicyErrors.RemoteCertificateChainErrors));
-            Assert.True(check(null, Issued("CN=shop.example"), null, SslPolicyErrors.None));
+        [Fact]
+        public async Task Step18_Job20_OnlyLocalhostCertificatesPassWithErrors()
+        {
+            Assert.True(await SaveOverTls("CN=localhost", 5443));
+            Assert.False(await SaveOverTls("CN=shop.example", 5444));
         }
 
         [Fact]
