@@ -352,9 +352,9 @@ namespace ZendeRio.Tests
             WaitFor(() => vm.IsLoginVisible);
             NotificationService.RemoveNotification();
 
-            Push(Request("Login", LoginBody, DateTime.UtcNow.AddSeconds(-58)), "answer-4");
+            Push(Request("Login", LoginBody, DateTime.UtcNow.AddSeconds(-57)), "answer-4");
             WaitFor(() => vm.IsLoginVisible);
-            System.Threading.Thread.Sleep(2500);
+            System.Threading.Thread.Sleep(3500);
             vm.AllowCommand.Execute(null);
             WaitFor(() => vm.DefaultText == "Notification has expired. Please retry operation again.");
             WaitFor(() => vm.DefaultText == "Waiting for Notification");
