@@ -57,8 +57,6 @@ namespace Android.App
 
         public Intent Intent { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         public void PerformCreate(Bundle savedInstanceState)
         {
             lock (_Running)
@@ -94,7 +92,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             lock (_Running)
                 _Running.Remove(this);
         }

@@ -82,7 +82,6 @@ namespace Android.OS
     {
         private readonly Dictionary<string, string> _Values = new Dictionary<string, string>();
 
-        public bool IsEmpty => _Values.Count == 0;
         public bool ContainsKey(string key) => _Values.ContainsKey(key);
         public string GetString(string key) => _Values.TryGetValue(key, out string value) ? value : null;
         public void PutString(string key, string value) => _Values[key] = value;
