@@ -91,6 +91,11 @@ namespace ZendeRio
             {
                 appSettingsFilePath = "ZendeRio.Configuration.appSettings.uat.json";
             }
+            // Other release types have no app settings and keep the launch settings' ApiUrl.
+            if (string.IsNullOrEmpty(appSettingsFilePath))
+            {
+                return;
+            }
 
             Stream appSettingsStream = Assembly.GetAssembly(typeof(AppSettings)).GetManifestResourceStream(appSettingsFilePath);
 

@@ -85,8 +85,9 @@ namespace ZendeRio.Services
                 CreateCreditCardResponse createCardResponse = JsonConvert.DeserializeObject<CreateCreditCardResponse>(result);
 
                 // A null or empty body deserialises to null, so this throws and the catch returns
-                // empty, counted as failure.
-                return createCardResponse.Id;
+                // empty, counted as failure. The new Id is written into cc, so saving it again updates it.
+                cc.Id = createCardResponse.Id;
+                return cc.Id;
             }
             catch (System.Exception ex)
             {

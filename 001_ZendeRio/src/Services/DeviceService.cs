@@ -164,7 +164,7 @@ namespace ZendeRio.Services
                 var passcode = Util.GetPasscode(Device.UUID);
                 var getDeviceStatusUrl = new Uri(apiUri + "devices/status/" + Device.Id + "/" + passcode + "/");
 
-                platformUtil.AllelioLog("D", TAG, "GetDeviceStatusAsync - URI: " + getDeviceStatusUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "GetDeviceStatusAsync - URI: " + apiUri + "devices/status/" + Device.Id + "/***/");
                 var response = await client.GetAsync(getDeviceStatusUrl);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -214,7 +214,7 @@ namespace ZendeRio.Services
                 var passcode = Util.GetPasscode(Device.UUID);
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(updateReq), Encoding.UTF8, "application/json");
                 var updateDeviceTokenUrl = new Uri(apiUri + "devices/updatetoken/" + Device.Id + "/" + passcode + "/");
-                platformUtil.AllelioLog("D", TAG, "UpdateTokenAsync - URI: " + updateDeviceTokenUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "UpdateTokenAsync - URI: " + apiUri + "devices/updatetoken/" + Device.Id + "/***/");
                 var response = await client.PutAsync(updateDeviceTokenUrl, content);
 
                 if (!response.IsSuccessStatusCode)
@@ -232,7 +232,9 @@ namespace ZendeRio.Services
                     return false;
                 }
 
-               return true;
+                // The server now holds this token, so it is kept as the current one.
+                Device.Token = new Token { Value = token, UpdateTokenReqAt = updateReq.UpdateTokenReqAt };
+                return true;
             }
             catch (Exception ex)
             {
@@ -332,7 +334,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(Device), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(Device.UUID);
                 var createDeviceUrl = new Uri(apiUri + "devices/create/" + passcode + "/");
-                platformUtil.AllelioLog("D", TAG, "SaveNewDevice - URI: " + createDeviceUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "SaveNewDevice - URI: " + apiUri + "devices/create/***/");
                 var response = await client.PostAsync(createDeviceUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -366,7 +368,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(Device), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(Device.UUID);
                 var updateDeviceUrl = new Uri(apiUri + "devices/update/" + Device.Id + "/" + passcode + "/");
-                platformUtil.AllelioLog("D", TAG, "UpdateDevice - URI: " + updateDeviceUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "UpdateDevice - URI: " + apiUri + "devices/update/" + Device.Id + "/***/");
                 var response = await client.PutAsync(updateDeviceUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -473,7 +475,7 @@ namespace ZendeRio.Services
                 var passcode = Util.GetPasscode(uuid);
 
                 var sendSmsUrl = new Uri(apiUri + "devices/sendsms/" + deviceId + "/" + passcode + "/");
-                platformUtil.AllelioLog("D", TAG, "SendSmsAsync - URI: " + sendSmsUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "SendSmsAsync - URI: " + apiUri + "devices/sendsms/" + deviceId + "/***/");
                 var response = await client.GetAsync(sendSmsUrl);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -505,7 +507,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(verifyReq), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(deviceIn.UUID);
                 var verifySmsUrl = new Uri(apiUri + "devices/verifysmscode/" + deviceIn.Id + "/" + passcode + "/");
-                platformUtil.AllelioLog("D", TAG, "VerifySmsAsync - URI: " + verifySmsUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "VerifySmsAsync - URI: " + apiUri + "devices/verifysmscode/" + deviceIn.Id + "/***/");
                 var response = await client.PostAsync(verifySmsUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -537,9 +539,9 @@ namespace ZendeRio.Services
                 var passcode = Util.GetPasscode(device.UUID);
                 SaveDebug("GetDeviceUsingPhoneNumberAsync - called");
                 var url = apiUri + "devices/getusingphonenumber/" + passcode + "/";
-                SaveDebug("GetDeviceUsingPhoneNumberAsync - url: " + url);
+                SaveDebug("GetDeviceUsingPhoneNumberAsync - url: " + apiUri + "devices/getusingphonenumber/***/");
                 var getDeviceUsingPhoneNumUrl = new Uri(url);
-                platformUtil.AllelioLog("D", TAG, "GetDeviceUsingPhoneNumberAsync - URI: " + getDeviceUsingPhoneNumUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "GetDeviceUsingPhoneNumberAsync - URI: " + apiUri + "devices/getusingphonenumber/***/");
                 var response = await client.PostAsync(getDeviceUsingPhoneNumUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -574,7 +576,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(Device), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(Device.UUID);
                 var completeDeviceMigrationUrl = new Uri(apiUri + "devices/migratedevice/" + passcode);
-                platformUtil.AllelioLog("D", TAG, "CompleteDeviceMigrationAsync - URI: " + completeDeviceMigrationUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "CompleteDeviceMigrationAsync - URI: " + apiUri + "devices/migratedevice/***");
 
                 SaveDebug("Before calling migratedevice ...");
                 var response = await client.PostAsync(completeDeviceMigrationUrl, content);

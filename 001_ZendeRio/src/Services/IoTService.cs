@@ -60,7 +60,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(createReq), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(device.UUID);
                 var createIotUrl = new Uri(apiUri + "iots/create/" + device.Id + "/" + passcode);
-                platformUtil.AllelioLog("D", TAG, "SaveNewIoTAsync - URI: " + createIotUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "SaveNewIoTAsync - URI: " + apiUri + "iots/create/" + device.Id + "/***");
                 var response = await client.PostAsync(createIotUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -68,9 +68,9 @@ namespace ZendeRio.Services
                     return string.Empty;
                 }
                 var createIotResponse = await response.Content.ReadAsStringAsync();
-                // The new Id comes back to the caller but is not written into iot, so the same
-                // object stays marked as unsaved.
-                return JsonConvert.DeserializeObject<CreateIoTResponse>(createIotResponse).Id;
+                // The new Id is written into iot, so saving the same object again updates it.
+                iot.Id = JsonConvert.DeserializeObject<CreateIoTResponse>(createIotResponse).Id;
+                return iot.Id;
             }
             catch (Exception ex)
             {
@@ -92,7 +92,7 @@ namespace ZendeRio.Services
                 var passcode = Util.GetPasscode(device.UUID);
                 var updateIotUrl = new Uri(apiUri + "iots/update/" + device.Id + "/" + passcode + "/");
 
-                platformUtil.AllelioLog("D", TAG, "UpdateIoTAsync - URI: " + updateIotUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "UpdateIoTAsync - URI: " + apiUri + "iots/update/" + device.Id + "/***/");
                 var response = await client.PutAsync(updateIotUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -115,7 +115,7 @@ namespace ZendeRio.Services
             // returning false.
             var passcode = Util.GetPasscode(uuid);
             var deleteIotUrl = new Uri(apiUri + "iots/delete/" + id + "/" + deviceId + "/" + passcode + "/");
-            platformUtil.AllelioLog("D", TAG, "DeleteIoTAsync - URI: " + deleteIotUrl.ToString());
+            platformUtil.AllelioLog("D", TAG, "DeleteIoTAsync - URI: " + apiUri + "iots/delete/" + id + "/" + deviceId + "/***/");
 
             try
             {

@@ -39,7 +39,7 @@ namespace ZendeRio.Services
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(notificationResponse), Encoding.UTF8, "application/json");
                 var passcode = Util.GetPasscode(device.UUID);
                 var sendNotificationResponseUrl = new Uri(apiUri + "notification/notificationresponse/" + device.Id + "/" + passcode);
-                platformUtil.AllelioLog("D", TAG, "SendNotificationResponse - URI: " + sendNotificationResponseUrl.ToString());
+                platformUtil.AllelioLog("D", TAG, "SendNotificationResponse - URI: " + apiUri + "notification/notificationresponse/" + device.Id + "/***");
                 var response = await client.PostAsync(sendNotificationResponseUrl, content);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -145,9 +145,9 @@ namespace ZendeRio.Services
                 {
                     notification = (AllelioMessage)NotificationsQueue.Peek();
 
-                    // A message without NotificationTimeUTC throws here, so it stays at the head
-                    // and this call returns null.
-                    if (Util.MessageExpired(Convert.ToInt64(notification.Data[AllelioMessageDataTags.NotificationTimeUTC])))
+                    // A message without a readable NotificationTimeUTC is dropped like an expired one.
+                    notification.Data.TryGetValue(AllelioMessageDataTags.NotificationTimeUTC, out string notificationTimeUTC);
+                    if (!long.TryParse(notificationTimeUTC, out long timeUTC) || Util.MessageExpired(timeUTC))
                     {
                         // remove the message from the queue
                         RemoveNotification();

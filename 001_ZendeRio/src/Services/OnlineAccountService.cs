@@ -81,8 +81,9 @@ namespace ZendeRio.Services
                 platformUtil.AllelioLog("D", Constants.TAG, $"SaveNewOnlineAccountAsync - response: {strResponse}");
                 var accountResponse = JsonConvert.DeserializeObject<CreateOnlineAccountResponse>(strResponse);
                 // This id is the success signal; a blank one makes SaveOnlineAccountAsync report
-                // failure.
-                return accountResponse.Id;
+                // failure. It is written into oAccount, so saving it again updates it.
+                oAccount.Id = accountResponse.Id;
+                return oAccount.Id;
             }
             catch (Exception ex)
             {

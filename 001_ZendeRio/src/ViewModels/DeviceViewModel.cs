@@ -335,10 +335,13 @@ namespace ZendeRio.ViewModels
                     FirstName = string.Empty;
                     LastName = string.Empty;
                     PhoneNumber = string.Empty;
+                    Countries = await _CountryCodeService.GetCountries();
                     SelectedCountry = Constants.DEFAULT_COUNTRY;
                     Email = string.Empty;
                     Description = string.Empty;
                     DisplayConfirmButton = false;
+                    OnPropertyChanged(nameof(EnableCountryField));
+                    OnPropertyChanged(nameof(EnablePhoneNumberField));
                     Feedback = GetFeedbackMessage();
                 }
 

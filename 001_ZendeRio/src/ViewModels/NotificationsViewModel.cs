@@ -266,7 +266,7 @@ namespace ZendeRio.ViewModels
         {
             if (MsgBeingDisplayed is null) return;
             // An expired request is not sent: the expiry text shows for the display delay, then
-            // the same stored notification is shown again.
+            // DisplayNotification drops it and shows the next stored notification.
             if (Util.MessageExpired(Convert.ToInt64(MsgBeingDisplayed.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC])))
             {
                 DisplayDefaultMessage("Notification has expired. Please retry operation again.");

@@ -30,6 +30,11 @@ namespace ZendeRio.ViewModels
         /// </summary>
         private bool _CancelTimer = false;
 
+        /// <summary>
+        /// Counts timer starts; a timer that is no longer the latest stops on its next tick.
+        /// </summary>
+        private int _TimerRuns = 0;
+
         private Models.Device _MigrateFromDevice;
 
         private bool _IsBusy;
@@ -268,9 +273,9 @@ namespace ZendeRio.ViewModels
                 _MigrateFromDevice = await _DeviceService.GetDeviceUsingPhoneNumberAsync(SelectedCountry, PhoneNumber);
                 if (_MigrateFromDevice == null)
                 {
-                    // The text uses this phone's country and number, not the ones typed in.
-                    string countryCode = await _CountryCodeService.GetCountryCode(_DeviceService.Device.Country); // Country who is migrating
-                    Feedback = "No device found for +" + countryCode + " " + _DeviceService.Device.PhoneNumber + " that can be used for migration. Please contact Allelio support for further assistance.";
+                    // The text names the country and number that were searched for.
+                    string countryCode = await _CountryCodeService.GetCountryCode(SelectedCountry);
+                    Feedback = "No device found for +" + countryCode + " " + PhoneNumber + " that can be used for migration. Please contact Allelio support for further assistance.";
                     _DeviceService.SaveDebug("Device Migration Failed after GetDeviceUsingPhoneNumberAsync");
                     return;
                 }
@@ -278,13 +283,13 @@ namespace ZendeRio.ViewModels
                 // disabled ones are refused with their own message.
                 if (_MigrateFromDevice.Status == DeviceStatus.UN_INITIALIZED || _MigrateFromDevice.Status == DeviceStatus.INACTIVE)
                 {
-                    string countryCode = await _CountryCodeService.GetCountryCode(_DeviceService.Device.Country);
+                    string countryCode = await _CountryCodeService.GetCountryCode(_MigrateFromDevice.Country);
                     Feedback = "No device registered for the given +" + countryCode + " " + _MigrateFromDevice.PhoneNumber + ". Please use Device page to register this device, instead of Phone Migration.";
                     return;
                 }
                 if (_MigrateFromDevice.Status == DeviceStatus.DISABLED)
                 {
-                    string countryCode = await _CountryCodeService.GetCountryCode(_DeviceService.Device.Country);
+                    string countryCode = await _CountryCodeService.GetCountryCode(_MigrateFromDevice.Country);
                     Feedback = "A device for +" + countryCode + " " + _MigrateFromDevice.PhoneNumber + " was found in a disabled state. Please contact Allelio support for further help.";
                     return;
                 }
@@ -349,7 +354,7 @@ namespace ZendeRio.ViewModels
                 // Stops the countdown before completion so a slow call cannot switch to the Resend
                 // view.
                 _CancelTimer = true;
-                _DeviceService.SaveDebug("Token (before call to CompleteDeviceMigration): " + _DeviceService.Device.Token.Value);
+                _DeviceService.SaveDebug("Token (before call to CompleteDeviceMigration): " + (string.IsNullOrWhiteSpace(_DeviceService.Device.Token?.Value) ? "empty" : "present"));
                 string response = await _DeviceService.CompleteDeviceMigration(_MigrateFromDevice);
                 // Any reply other than SUCCESS is shown to the user as it is.
                 if (!response.Equals(Constants.SUCCESS))
@@ -385,13 +390,14 @@ namespace ZendeRio.ViewModels
             bool isTimerRunning = true;
             float progress = 0.0f;
             int counter = 1;
-            // Cleared on each start, so a new code gets a fresh countdown.
+            // Cleared on each start, so a new code gets a fresh countdown; an older timer stops.
             _CancelTimer = false;
+            int timerRun = ++_TimerRuns;
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), (() =>
             {
-                if (progress >= 1.0f || _CancelTimer)
+                if (progress >= 1.0f || _CancelTimer || timerRun != _TimerRuns)
                 {
-                    if (progress >= 1.0f)
+                    if (progress >= 1.0f && timerRun == _TimerRuns)
                     {
                         DisplayResendView();
                         ResetExpiryComponents();

@@ -60,6 +60,8 @@ namespace ZendeRio.ViewModels
 
         #region private data members
         private bool _CancelTimer;
+        // Counts timer starts; a timer that is no longer the latest stops on its next tick.
+        private int _TimerRuns;
         private bool _IsBusy;
         private bool _DisplaySendButton;
         private bool _DisplayVerifyButton;
@@ -298,15 +300,16 @@ namespace ZendeRio.ViewModels
             var counter = 1;
 
             // Cleared on each start so a timer cancelled by an earlier verification does not stop
-            // the new countdown.
+            // the new countdown; an older timer still running stops.
             _CancelTimer = false;
+            int timerRun = ++_TimerRuns;
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 // Returning false from the StartTimer callback stops the timer; a cancel stops it
                 // silently without showing Resend.
-                if ((progress >= 1) || _CancelTimer)
+                if ((progress >= 1) || _CancelTimer || timerRun != _TimerRuns)
                 {
-                    if (progress >= 1)
+                    if ((progress >= 1) && timerRun == _TimerRuns)
                     {
                         DisplayResendView();
                         ResetExpiryComponents();
