@@ -36,7 +36,7 @@ namespace ZendeRio.Droid
             {
                 // Process the message and post a notification to Android
                 base.OnMessageReceived(msg);
-                SendNotification(msg.GetNotification().Body, msg.Data);
+                SendNotification(msg.GetNotification()?.Body, msg.Data);
                 return;
             }
 
@@ -53,7 +53,7 @@ namespace ZendeRio.Droid
                                 To = msg.To,
                                 From = msg.From,
                                 Body = body,
-                                Title = msg.GetNotification().Title,
+                                Title = msg.GetNotification()?.Title,
                                 Data = new Dictionary<string, string>(msg.Data)
                             };
 
@@ -63,7 +63,7 @@ namespace ZendeRio.Droid
                 ProcessUserActionMessage(allelioMsg);
 
                 // Send a Notification
-                SendNotification(msg.GetNotification().Body, msg.Data);
+                SendNotification(msg.GetNotification()?.Body, msg.Data);
             }
             else if (allelioMsgType.Equals(Constants.AllelioMessageType.DeviceStatusChange))
             {

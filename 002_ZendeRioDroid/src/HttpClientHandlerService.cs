@@ -15,7 +15,8 @@ namespace ZendeRio.Droid
             HttpClientHandler handler = new HttpClientHandler();
             handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage arg1, X509Certificate2 arg2, X509Chain arg3, System.Net.Security.SslPolicyErrors arg4) =>
             {
-                if (arg2.Issuer.Equals("CN=localhost"))
+                // A localhost-issued certificate is trusted only for a server on this machine.
+                if (arg2.Issuer.Equals("CN=localhost") && arg1.RequestUri.IsLoopback)
                     return true;
                 return arg4 == SslPolicyErrors.None;
             };
