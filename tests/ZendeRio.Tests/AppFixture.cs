@@ -96,11 +96,14 @@ namespace ZendeRio.Tests
         }
 
         /// <summary>
-        /// Hands a push message to the app's messaging service, as Firebase does.
+        /// Hands a push message to the app's messaging service, as Firebase does; with no text it
+        /// is a data-only message.
         /// </summary>
         public static void Push(IDictionary<string, string> data, string messageId = null, string text = "A request is waiting")
         {
-            var builder = new RemoteMessage.Builder("app").SetMessageId(messageId ?? Guid.NewGuid().ToString()).SetNotification("Allelio", text);
+            var builder = new RemoteMessage.Builder("app").SetMessageId(messageId ?? Guid.NewGuid().ToString());
+            if (text != null)
+                builder.SetNotification("Allelio", text);
             foreach (var pair in data)
                 builder.AddData(pair.Key, pair.Value);
             new AllelioFirebaseMessagingService().OnMessageReceived(builder.Build());

@@ -149,8 +149,8 @@ namespace ZendeRio.Tests
             try
             {
                 vm.SendCommand.Execute(null);
-                WaitFor(() => vm.DisplayResendButton);
-                Assert.Equal("Please click on Resend Button to receive a new SMS Code.", vm.Feedback);
+                // The timer shows the Resend button first, then sets the feedback.
+                WaitFor(() => vm.DisplayResendButton && vm.Feedback == "Please click on Resend Button to receive a new SMS Code.");
             }
             finally
             {
@@ -212,8 +212,9 @@ namespace ZendeRio.Tests
             Assert.StartsWith("This device has been migrated to another device.", vm.Feedback);
             Assert.Equal("5", Preferences.Get("Status", "", "ZendeRio"));
 
+            // Status pushes come as data-only messages too.
             server.Status = DeviceStatus.ACTIVE;
-            Push(new Dictionary<string, string> { ["AllelioMessageType"] = "DeviceStatusChange", [Constants.AllelioMessageDataTags.DeviceStatus] = "1" });
+            Push(new Dictionary<string, string> { ["AllelioMessageType"] = "DeviceStatusChange", [Constants.AllelioMessageDataTags.DeviceStatus] = "1" }, text: null);
             WaitFor(() => DeviceService.Device.Status == DeviceStatus.ACTIVE);
         }
 
@@ -223,8 +224,10 @@ namespace ZendeRio.Tests
             var service = new OnlineAccountService();
             Models.Device device = DeviceService.Device;
             Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Username = "ada", MerchantSite = "shop.example", FirstName = "Ada" }, device));
-            Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Username = "old", MerchantSite = "old.example" }, device));
+            var old = new OnlineAccount { Username = "old", MerchantSite = "old.example" };
+            Assert.True(await service.SaveOnlineAccountAsync(old, device));
             var ada = _App.Store.Accounts.Single(a => a.Username == "ada");
+            Assert.Equal(_App.Store.Accounts.Single(a => a.Username == "old").Id, old.Id);
             string oldId = _App.Store.Accounts.Single(a => a.Username == "old").Id;
 
             Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Id = ada.Id, FirstName = "Ada", LastName = "King", Description = "shopping" }, device));
@@ -240,8 +243,10 @@ namespace ZendeRio.Tests
             var service = new CreditCardService();
             Models.Device device = DeviceService.Device;
             Assert.True(await service.SaveCreditCardAsync(new CreditCard { CardNumber = "4111111111111111", ZipCode = "10001", FirstName = "Ada" }, device));
-            Assert.True(await service.SaveCreditCardAsync(new CreditCard { CardNumber = "5500000000000004", ZipCode = "10002" }, device));
+            var other = new CreditCard { CardNumber = "5500000000000004", ZipCode = "10002" };
+            Assert.True(await service.SaveCreditCardAsync(other, device));
             var visa = _App.Store.CreditCards.Single(c => c.CardNumber == "4111111111111111");
+            Assert.Equal(_App.Store.CreditCards.Single(c => c.CardNumber == "5500000000000004").Id, other.Id);
             string otherId = _App.Store.CreditCards.Single(c => c.CardNumber == "5500000000000004").Id;
             Assert.Equal("Visa", visa.CardProvider);
 
@@ -254,10 +259,16 @@ namespace ZendeRio.Tests
         [Fact]
         public async Task Step10_Job11_IoTDevices()
         {
+            DateTime start = DateTime.UtcNow;
             var service = new IoTService();
             Models.Device device = DeviceService.Device;
             Assert.True(await service.SaveIoTAsync(new IoT { Name = "Thermostat", MacAddress = "00:11:22:33:44:55" }, device));
-            Assert.True(await service.SaveIoTAsync(new IoT { Name = "Lamp", MacAddress = "00:11:22:33:44:66" }, device));
+            var lamp = new IoT { Name = "Lamp", MacAddress = "00:11:22:33:44:66" };
+            Assert.True(await service.SaveIoTAsync(lamp, device));
+            // Saving the same object again updates the entry the first save created.
+            lamp.Description = "desk";
+            Assert.True(await service.SaveIoTAsync(lamp, device));
+            Assert.Equal("desk", _App.Store.IoTs.Single(i => i.Name == "Lamp").Description);
             var thermostat = _App.Store.IoTs.Single(i => i.Name == "Thermostat");
             string lampId = _App.Store.IoTs.Single(i => i.Name == "Lamp").Id;
 
@@ -265,6 +276,16 @@ namespace ZendeRio.Tests
             Assert.Equal("Hall thermostat", thermostat.Name);
             Assert.True(await service.DeleteIoTAsync(lampId, device.Id, device.UUID));
             Assert.DoesNotContain(_App.Store.IoTs, i => i.Id == lampId);
+            AssertNoPasscodeLogged(device.UUID, start);
+        }
+
+        /// <summary>
+        /// The passcodes of the 15-second steps from start to now appear in no log line.
+        /// </summary>
+        private void AssertNoPasscodeLogged(string uuid, DateTime start)
+        {
+            for (DateTime t = start.AddSeconds(-15); t <= DateTime.UtcNow.AddSeconds(15); t = t.AddSeconds(15))
+                Assert.DoesNotContain(Util.GetPasscode(uuid, t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second - t.Second % 15), _App.Output);
         }
 
         [Fact]
@@ -322,6 +343,7 @@ namespace ZendeRio.Tests
         [Fact]
         public void Step13_Job13_AnswerRequests()
         {
+            DateTime start = DateTime.UtcNow;
             var vm = (NotificationsViewModel)_App.Shown.BindingContext;
             string nl = Environment.NewLine;
             Push(Request("Login", LoginBody), "answer-1");
@@ -359,12 +381,19 @@ namespace ZendeRio.Tests
             WaitFor(() => vm.DefaultText == "Notification has expired. Please retry operation again.");
             WaitFor(() => vm.DefaultText == "Waiting for Notification");
             Assert.False(_App.Store.NotificationAnswers.ContainsKey("answer-4"));
+            AssertNoPasscodeLogged(DeviceService.Device.UUID, start);
         }
 
         [Fact]
         public void Step14_Job14_OpenARequestFromTheTray()
         {
             var vm = (NotificationsViewModel)_App.Shown.BindingContext;
+            // A tapped notification without a request time is dropped and blocks no later one.
+            var untimed = Request("Login", LoginBody);
+            untimed.Remove("AllelioMessageType");
+            untimed.Remove(Constants.AllelioMessageDataTags.NotificationTimeUTC);
+            Push(untimed, text: "No time");
+            NotificationManager.Instance.Tray[TrayId].ContentIntent.Send();
             var data = Request("IoTSettingChange", "{\"Device\":\"Hall thermostat\",\"SettingChange\":\"19 C\"}");
             data.Remove("AllelioMessageType");
             Push(data, text: "Thermostat change");
@@ -381,6 +410,8 @@ namespace ZendeRio.Tests
             new AllelioFirebaseMessagingService().OnNewToken("refreshed-token");
             ApiServer.Device server = _App.ServerDevice(DeviceService.Device.Id);
             WaitFor(() => server.Token.Value == "refreshed-token");
+            // The device keeps the token the server now holds.
+            WaitFor(() => DeviceService.Device.Token.Value == "refreshed-token");
         }
 
         [Fact]
@@ -435,6 +466,13 @@ namespace ZendeRio.Tests
         {
             Assert.True(await SaveOverTls("CN=localhost", 5443));
             Assert.False(await SaveOverTls("CN=shop.example", 5444));
+
+            // A localhost-issued certificate is refused for a server elsewhere.
+            using RSA key = RSA.Create(2048);
+            using X509Certificate2 certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            using HttpClientHandler handler = DependencyService.Get<IHttpClientHandlerService>().GetInsecureHandler();
+            Assert.False(handler.ServerCertificateCustomValidationCallback(new HttpRequestMessage(HttpMethod.Get, "https://api.example.com/"), certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]
@@ -495,7 +533,8 @@ namespace ZendeRio.Tests
         [Fact]
         public void Step22_Job05_DeleteTheDevice()
         {
-            var vm = (DeviceViewModel)Show<DevicePage>(MenuItemType.Device).BindingContext;
+            var page = Show<DevicePage>(MenuItemType.Device);
+            var vm = (DeviceViewModel)page.BindingContext;
             Models.Device device = DeviceService.Device;
             vm.DeleteDeviceCommand.Execute(null);
 
@@ -505,6 +544,9 @@ namespace ZendeRio.Tests
             Assert.Null(DeviceService.Device.Id);
             Assert.NotEqual(device.UUID, DeviceService.Device.UUID);
             Assert.StartsWith("This device is not registered.", vm.Feedback);
+            // Ready for a new registration: country and phone editable.
+            Assert.True(page.FindByName<Picker>("PickerCountries").IsEnabled && page.FindByName<Entry>("EntryPhoneNumber").IsEnabled);
+            Assert.Equal(Constants.DEFAULT_COUNTRY, vm.SelectedCountry);
         }
 
         private ApiServer.Device OldPhone(string phone, int status)
@@ -547,6 +589,7 @@ namespace ZendeRio.Tests
             lock (_App.Store)
                 _App.Store.Accounts.Add(new ApiServer.OnlineAccount { Id = "grace-1", DeviceId = old.Id, Username = "grace", MerchantSite = "shop.example" });
 
+            new AllelioFirebaseMessagingService().OnNewToken("migration-token");
             page.FindByName<Picker>("PickerCountries").SelectedItem = "United States";
             page.FindByName<Entry>("EntryPhoneNumber").Text = "5550111";
             vm.StartMigrationCommand.Execute(null);
@@ -582,6 +625,7 @@ namespace ZendeRio.Tests
             log.SendClicked();
             var logPage = WaitFor(() => _App.Shown as LogPage);
             Assert.Contains("SaveDeviceLocally succeeded", ((LogViewModel)logPage.BindingContext).Log);
+            Assert.DoesNotContain("migration-token", ((LogViewModel)logPage.BindingContext).Log);
         }
 
         [Fact]
