@@ -227,8 +227,8 @@ namespace ZendeRio.Tests
             var old = new OnlineAccount { Username = "old", MerchantSite = "old.example" };
             Assert.True(await service.SaveOnlineAccountAsync(old, device));
             var ada = _App.Store.Accounts.Single(a => a.Username == "ada");
-            Assert.Equal(_App.Store.Accounts.Single(a => a.Username == "old").Id, old.Id);
             string oldId = _App.Store.Accounts.Single(a => a.Username == "old").Id;
+            Assert.Equal(oldId, old.Id);
 
             Assert.True(await service.SaveOnlineAccountAsync(new OnlineAccount { Id = ada.Id, FirstName = "Ada", LastName = "King", Description = "shopping" }, device));
             Assert.Equal("King", ada.LastName);
@@ -246,8 +246,8 @@ namespace ZendeRio.Tests
             var other = new CreditCard { CardNumber = "5500000000000004", ZipCode = "10002" };
             Assert.True(await service.SaveCreditCardAsync(other, device));
             var visa = _App.Store.CreditCards.Single(c => c.CardNumber == "4111111111111111");
-            Assert.Equal(_App.Store.CreditCards.Single(c => c.CardNumber == "5500000000000004").Id, other.Id);
             string otherId = _App.Store.CreditCards.Single(c => c.CardNumber == "5500000000000004").Id;
+            Assert.Equal(otherId, other.Id);
             Assert.Equal("Visa", visa.CardProvider);
 
             Assert.True(await service.SaveCreditCardAsync(new CreditCard { Id = visa.Id, FirstName = "Ada", LastName = "King", Description = "travel" }, device));
@@ -432,14 +432,19 @@ namespace ZendeRio.Tests
             Assert.Contains("Data: ada%20l@shop.example:8443" + Environment.NewLine, _App.Output);
         }
 
+        private static X509Certificate2 SelfSigned(string issuer)
+        {
+            using RSA key = RSA.Create(2048);
+            return new CertificateRequest(issuer, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        }
+
         /// <summary>
         /// A service saves a login over TLS to an API stand-in whose certificate names the issuer.
         /// </summary>
         private async Task<bool> SaveOverTls(string issuer, int port)
         {
-            using RSA key = RSA.Create(2048);
-            using X509Certificate2 certificate = new CertificateRequest(issuer, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-                .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            using X509Certificate2 certificate = SelfSigned(issuer);
             string pfx = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllBytes(pfx, certificate.Export(X509ContentType.Pfx, "test"));
             var server = ApiServer.ApiServerApp.Build(new[] { "--urls", $"https://127.0.0.1:{port}", "--Kestrel:Certificates:Default:Path=" + pfx, "--Kestrel:Certificates:Default:Password=test", "--Logging:LogLevel:Default=None" });
@@ -468,9 +473,7 @@ namespace ZendeRio.Tests
             Assert.False(await SaveOverTls("CN=shop.example", 5444));
 
             // A localhost-issued certificate is refused for a server elsewhere.
-            using RSA key = RSA.Create(2048);
-            using X509Certificate2 certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-                .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            using X509Certificate2 certificate = SelfSigned("CN=localhost");
             using HttpClientHandler handler = DependencyService.Get<IHttpClientHandlerService>().GetInsecureHandler();
             Assert.False(handler.ServerCertificateCustomValidationCallback(new HttpRequestMessage(HttpMethod.Get, "https://api.example.com/"), certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
