@@ -1,0 +1,12 @@
+namespace ZendeRio.Droid {
+    public partial class Resource {
+
+        public partial class Color {
+            static Color() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Color() {}
+        }
+    }
+}
