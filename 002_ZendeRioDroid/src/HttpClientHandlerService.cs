@@ -13,12 +13,12 @@ namespace ZendeRio.Droid
         public HttpClientHandler GetInsecureHandler()
         {
             HttpClientHandler handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage arg1, X509Certificate2 arg2, X509Chain arg3, System.Net.Security.SslPolicyErrors arg4) =>
+            handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) =>
             {
                 // A localhost-issued certificate is trusted only for a server on this machine.
-                if (arg2.Issuer.Equals("CN=localhost") && arg1.RequestUri.IsLoopback)
+                if (certificate.Issuer.Equals("CN=localhost") && message.RequestUri.IsLoopback)
                     return true;
-                return arg4 == SslPolicyErrors.None;
+                return sslPolicyErrors == SslPolicyErrors.None;
             };
             return handler;
         }
