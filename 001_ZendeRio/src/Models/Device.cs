@@ -15,16 +15,13 @@ namespace ZendeRio.Models
         public Device(string uuid)
         {
             Status = DeviceStatus.UN_INITIALIZED;
-            DateTime regReqAt = DateTime.UtcNow;
-            // The "s" format carries no zone, so "Z" is appended to mark the UTC time, giving
-            // yyyy-MM-ddTHH:mm:ssZ.
-            string registerReqAt = $"{regReqAt.ToString("s")}Z";
             Name = DeviceInfo.Name;
             UUID = uuid;
-            RegisterReqAt = registerReqAt;
-            TimeZoneInfo tz = TimeZoneInfo.Local;
+            // The "s" format carries no zone, so "Z" is appended to mark the UTC time, giving
+            // yyyy-MM-ddTHH:mm:ssZ.
+            RegisterReqAt = $"{DateTime.UtcNow.ToString("s")}Z";
             // The format of a local time zone Id differs from platform to platform.
-            TimeZone = tz.Id;
+            TimeZone = TimeZoneInfo.Local.Id;
             Data = DeviceInfo.Model;           // Device data
             Os = DeviceInfo.Platform.ToString();              // Device platform/OS
             OsVersion = DeviceInfo.VersionString;

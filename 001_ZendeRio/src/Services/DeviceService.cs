@@ -455,8 +455,7 @@ namespace ZendeRio.Services
                         return d.UUID;
                     }
                 }
-                Guid g = Guid.NewGuid();
-                return g.ToString();
+                return Guid.NewGuid().ToString();
             }
             catch (Exception)
             {

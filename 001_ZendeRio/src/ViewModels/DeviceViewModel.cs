@@ -311,7 +311,7 @@ namespace ZendeRio.ViewModels
             catch (Exception ex) {
                 platformUtil.AllelioLog("E", Constants.TAG, ex.Message);
                 // Completes with false; the finally still clears IsBusy.
-                return await Task.FromResult(false);
+                return false;
             }
             finally {
                 IsBusy = false;

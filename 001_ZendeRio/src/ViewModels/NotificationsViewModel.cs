@@ -42,7 +42,7 @@ namespace ZendeRio.ViewModels
             get => _IsBusy;
             set
             {
-                _ = SetProperty(ref _IsBusy, value);
+                SetProperty(ref _IsBusy, value);
                 AllowCommand.ChangeCanExecute();
                 DenyCommand.ChangeCanExecute();
             }
@@ -308,19 +308,19 @@ namespace ZendeRio.ViewModels
             }
             else
             {
-                UserNotificationResponse userReponse = JsonConvert.DeserializeObject<UserNotificationResponse>(responseBody);
+                UserNotificationResponse userResponse = JsonConvert.DeserializeObject<UserNotificationResponse>(responseBody);
                 // If the reply names a different country or phone number, another device answered
                 // first, and that device and its answer are shown.
-                if (userReponse.Country.Equals(DeviceService.Device.Country) && userReponse.PhoneNumber.Equals(DeviceService.Device.PhoneNumber))
+                if (userResponse.Country.Equals(DeviceService.Device.Country) && userResponse.PhoneNumber.Equals(DeviceService.Device.PhoneNumber))
                 {
                     message = "Message acknowledged successfully.";
                 }
                 else
                 {
-                    string countryCode = await CountryCodeService.GetCountryCode(userReponse.Country);
+                    string countryCode = await CountryCodeService.GetCountryCode(userResponse.Country);
                     message = "Message has already been acknowledged." +
-                        System.Environment.NewLine + "Response: " + userReponse.Response +
-                        System.Environment.NewLine + "Device: +" + countryCode + " " + userReponse.PhoneNumber + ".";
+                        System.Environment.NewLine + "Response: " + userResponse.Response +
+                        System.Environment.NewLine + "Device: +" + countryCode + " " + userResponse.PhoneNumber + ".";
                 }
                 // Removed only when the server replied, whether this device or another one
                 // answered.
@@ -345,8 +345,7 @@ namespace ZendeRio.ViewModels
                 };
                 // Any exception is logged and turned into an empty body; finally always clears
                 // IsBusy.
-                string responseBody = await NotificationService.SendNotificationResponse(notificationResponse, DeviceService.Device);
-                return responseBody;
+                return await NotificationService.SendNotificationResponse(notificationResponse, DeviceService.Device);
             }
             catch (Exception e)
             {
@@ -393,7 +392,7 @@ namespace ZendeRio.ViewModels
                     DisplayDefaultMessage(DEFAULT_MESSAGE);
                     return;
                 }
-                string requestType = MsgBeingDisplayed?.Data["RequestType"];
+                string requestType = MsgBeingDisplayed?.Data[Constants.AllelioMessageDataTags.RequestType];
                 if (requestType.Equals(Constants.RequestType.LoginRequest))
                     DisplayLoginMessage(MsgBeingDisplayed);
                 else if (requestType.Equals(Constants.RequestType.CCTransactionRequest))
@@ -446,12 +445,12 @@ namespace ZendeRio.ViewModels
             LoginMessageData loginMessageData = JsonConvert.DeserializeObject<LoginMessageData>(message.Body);
             // The time tag is read as DateTime ticks, taken as UTC and converted to the phone's
             // local time for display.
-            DateTime loadLocalTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
+            DateTime notificationTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
             FullName = loginMessageData.FullName ?? "";
             Username = loginMessageData.Username ?? "";
             // The site's icon is fetched from the public Google favicon service at 64 pixels.
             MerchantSiteUri = "https://s2.googleusercontent.com/s2/favicons?domain=" + loginMessageData.MerchantSite + "&sz=64";
-            ReceivedAt = $"{loadLocalTime.ToLocalTime()}";
+            ReceivedAt = $"{notificationTime.ToLocalTime()}";
 
             IsDefaultVisible = false;
             IsLoginVisible = true;
@@ -464,12 +463,12 @@ namespace ZendeRio.ViewModels
         {
             NotificationType = "Transaction Request";
             CCTransactionData transactionData = JsonConvert.DeserializeObject<CCTransactionData>(message.Body);
-            DateTime loadLocalTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
+            DateTime notificationTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
             MerchantSiteUri = "https://s2.googleusercontent.com/s2/favicons?domain=" + transactionData.Retailer + "&sz=64";
             Amount = transactionData.Amount ?? "";
             CardNumber = transactionData.Card ?? "";
             CardLogoUri = transactionData.CardLogoUri;
-            ReceivedAt = $"{loadLocalTime.ToLocalTime()}";
+            ReceivedAt = $"{notificationTime.ToLocalTime()}";
 
             IsDefaultVisible = false;
             IsLoginVisible = false;
@@ -482,11 +481,11 @@ namespace ZendeRio.ViewModels
         {
             NotificationType = "Setting Change";
             IoTSettingChangeData ioTSettingChangeData = JsonConvert.DeserializeObject<IoTSettingChangeData>(message.Body);
-            DateTime loadLocalTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
+            DateTime notificationTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
             IoTLogoUri = "https://www.vendor-site.example/images/iot_logo_64.png";
             IoTName = ioTSettingChangeData.Device ?? "";
             SettingChange = ioTSettingChangeData.SettingChange ?? "";
-            ReceivedAt = $"{loadLocalTime.ToLocalTime()}";
+            ReceivedAt = $"{notificationTime.ToLocalTime()}";
 
             IsDefaultVisible = false;
             IsLoginVisible = false;
@@ -500,12 +499,12 @@ namespace ZendeRio.ViewModels
             PlatformUtil.AllelioLog("D", Constants.TAG, "DisplayGenericNotificationMessage");
             GenericNotification genericNotification = JsonConvert.DeserializeObject<GenericNotification>(message.Body);
             NotificationType = genericNotification.NotificationSubType;
-            DateTime loadLocalTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
+            DateTime notificationTime = new DateTime(Convert.ToInt64(message.Data[Constants.AllelioMessageDataTags.NotificationTimeUTC]));
             MerchantSiteUri = "https://s2.googleusercontent.com/s2/favicons?domain=" + genericNotification.SourceSite + "&sz=64";
             Line1 = genericNotification.Line1;
             Line2 = genericNotification.Line2;
             Line3 = genericNotification.Line3;
-            ReceivedAt = $"{loadLocalTime.ToLocalTime()}";
+            ReceivedAt = $"{notificationTime.ToLocalTime()}";
 
             IsDefaultVisible = false;
             IsLoginVisible = false;

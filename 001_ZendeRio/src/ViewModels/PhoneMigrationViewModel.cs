@@ -23,7 +23,7 @@ namespace ZendeRio.ViewModels
         /// Read once in the constructor; when the device is already ACTIVE all three commands stay
         /// disabled.
         /// </summary>
-        private bool IsDeviceAcive;
+        private bool IsDeviceActive;
 
         /// <summary>
         /// Set by Verify to stop the countdown timer on its next tick.
@@ -46,7 +46,7 @@ namespace ZendeRio.ViewModels
             get => _IsBusy;
             set
             {
-                _ = SetProperty(ref _IsBusy, value);
+                SetProperty(ref _IsBusy, value);
                 StartMigrationCommand.ChangeCanExecute();
                 VerifyCommand.ChangeCanExecute();
                 ResendCommand.ChangeCanExecute();
@@ -132,7 +132,7 @@ namespace ZendeRio.ViewModels
             get => _DisplayStartMigrationButton;
             set
             {
-                _ = SetProperty(ref _DisplayStartMigrationButton, value);
+                SetProperty(ref _DisplayStartMigrationButton, value);
                 StartMigrationCommand.ChangeCanExecute();
             }
         }
@@ -143,7 +143,7 @@ namespace ZendeRio.ViewModels
             get => _DisplayVerifyButton;
             set
             {
-                _ = SetProperty(ref _DisplayVerifyButton, value);
+                SetProperty(ref _DisplayVerifyButton, value);
                 VerifyCommand.ChangeCanExecute();
             }
         }
@@ -154,7 +154,7 @@ namespace ZendeRio.ViewModels
             get => _DisplayResendButton;
             set
             {
-                _ = SetProperty(ref _DisplayResendButton, value);
+                SetProperty(ref _DisplayResendButton, value);
                 ResendCommand.ChangeCanExecute();
             }
         }
@@ -171,11 +171,11 @@ namespace ZendeRio.ViewModels
             Title = "Phone Migration";
 
             // Null-conditional access lets a missing service or device count as not active.
-            IsDeviceAcive = (_DeviceService?.Device?.Status == DeviceStatus.ACTIVE);
+            IsDeviceActive = (_DeviceService?.Device?.Status == DeviceStatus.ACTIVE);
 
-            StartMigrationCommand = new Command(async () => await StartMigration(), () => !IsBusy && !IsDeviceAcive);
-            VerifyCommand = new Command(async () => await Verify(), () => !IsBusy && !IsDeviceAcive);
-            ResendCommand = new Command(async () => await Resend(), () => !IsBusy && !IsDeviceAcive);
+            StartMigrationCommand = new Command(async () => await StartMigration(), () => !IsBusy && !IsDeviceActive);
+            VerifyCommand = new Command(async () => await Verify(), () => !IsBusy && !IsDeviceActive);
+            ResendCommand = new Command(async () => await Resend(), () => !IsBusy && !IsDeviceActive);
             LoadCountries();
             SelectedCountry = Constants.DEFAULT_COUNTRY;
             DisplayStartMigrationView();
@@ -295,8 +295,7 @@ namespace ZendeRio.ViewModels
                 }
                 // The returned message id is needed to verify the code; an empty id means the SMS
                 // was not sent.
-                string messageId = await _DeviceService.SendSmsAsync(_MigrateFromDevice.UUID, _MigrateFromDevice.Id);
-                _SmsMessageId = messageId;
+                _SmsMessageId = await _DeviceService.SendSmsAsync(_MigrateFromDevice.UUID, _MigrateFromDevice.Id);
                 if (string.IsNullOrWhiteSpace(_SmsMessageId))
                 {
                     Feedback = "System Unavailable. Please try again later.";
@@ -306,7 +305,7 @@ namespace ZendeRio.ViewModels
                 Feedback = "Please input SMS code received above and click on Verify to complete Phone Migration.";
                 // Timer is started without waiting; it runs on the UI timer after this method
                 // returns.
-                _ = ExpiryTimer();
+                ExpiryTimer();
             }
             catch (Exception e)
             {

@@ -15,7 +15,7 @@ namespace ZendeRio.ViewModels
     /// </summary>
     public class SMSViewModel : BaseViewModel
     {
-        private bool IsDeviceAcive;
+        private bool IsDeviceActive;
 
         private IPlatformUtil platformUtil => DependencyService.Get<IPlatformUtil>();
 
@@ -35,13 +35,13 @@ namespace ZendeRio.ViewModels
             Title = "Phone Number Verification";
             // Read once at construction; an already active device leaves all three commands
             // disabled for the life of this view model.
-            IsDeviceAcive = _DeviceService?.Device?.Status == DeviceStatus.ACTIVE;
+            IsDeviceActive = _DeviceService?.Device?.Status == DeviceStatus.ACTIVE;
 
             // Every command is gated on IsBusy and on the device not being active, so a verified
             // device cannot send or verify again.
-            SendCommand = new Command(async () => { await SendSMSCode(); }, () => { return !IsBusy && !IsDeviceAcive; });
-            ResendCommand = new Command(async () => { await ResendSMSCode(); }, () => { return !IsBusy && !IsDeviceAcive; });
-            VerifyCommand = new Command(async () => { await VerifySMSCode(); }, () => { return !IsBusy && !IsDeviceAcive; });
+            SendCommand = new Command(async () => { await SendSMSCode(); }, () => { return !IsBusy && !IsDeviceActive; });
+            ResendCommand = new Command(async () => { await ResendSMSCode(); }, () => { return !IsBusy && !IsDeviceActive; });
+            VerifyCommand = new Command(async () => { await VerifySMSCode(); }, () => { return !IsBusy && !IsDeviceActive; });
 
             InitCountryCode();
             DisplaySendView();
@@ -54,8 +54,7 @@ namespace ZendeRio.ViewModels
         /// </summary>
         private async void InitCountryCode()
         {
-            string code = await _CountryCodeService.GetCountryCode(_DeviceService?.Device?.Country);
-            _CountryCode = code;
+            _CountryCode = await _CountryCodeService.GetCountryCode(_DeviceService?.Device?.Country);
         }
 
         #region private data members
@@ -268,7 +267,7 @@ namespace ZendeRio.ViewModels
                 // Order matters: the device is marked active and the timer told to stop before the
                 // view is hidden, so the next tick does not show the Resend view.
                 _DeviceService.UpdateDeviceStatus(DeviceStatus.ACTIVE);
-                IsDeviceAcive = true;
+                IsDeviceActive = true;
                 _CancelTimer = true;
 
                 HideAllView();
